@@ -51,7 +51,7 @@ namespace FSLib.Value {
         }
 
         public static string RemoveLimitHTMLTags(string org) {
-            return _htmlreg2.Replace(_htmlreg1.Replace(org, "&lt;\\2"), "&#111;n\\2");
+            return _htmlreg2.Replace(_htmlreg1.Replace(org, "&lt;${verb}"), "&#111;n${verb}");
         }
 
         private static Regex _htmlreg1 = new Regex(@"\<(?<verb>object|embed|iframe|script|frameset|applet)",
@@ -230,13 +230,13 @@ namespace FSLib.Value {
             foreach(string s in args) {
                 bool isNull = string.IsNullOrEmpty(s);
                 if(IsAnd && !isNull)
-                    return true;
+                    return false;
                 if(!IsAnd) {
                     if(isNull)
                         return true;
                 }
             }
-            return false;
+            return IsAnd;
         }
     }
 }
