@@ -411,10 +411,10 @@ namespace FSLib.Network.Http {
                         writer.Flush();
                         stream1.Write(file.Data, 0, file.Data.Length);
                         writer.Write(newLine);
-                        writer.Write("--" + tbd + newLine);
                     }
+                    writer.Write("--" + tbd + "--" + newLine);
                 } else {
-                    req.ContentType = "application/x-www-form-urlencoded";
+                    req.ContentType = string.IsNullOrEmpty(RequestContentType) ? "application/x-www-form-urlencoded" : RequestContentType;
                     StringBuilder post = new StringBuilder();
 
                     //自定义数据
@@ -478,7 +478,7 @@ namespace FSLib.Network.Http {
             if(_res.StatusCode == HttpStatusCode.Found && AutoRedirect) {
                 string location = _res.Headers[HttpResponseHeader.Location];
                 if(location.IndexOf("://") == -1)
-                    location = _req.RequestUri.Scheme + "://" + _req.RequestUri.Host + location;
+                    location = _req.RequestUri.Scheme + "://" + _req.RequestUri.Authority + location;
                 LocationRedirectEventArgs lre = null;
                 if(LocationRedirect != null) {
                     lre = new LocationRedirectEventArgs {Location = location, Cancel = false, Request = _req, Response = _res};
