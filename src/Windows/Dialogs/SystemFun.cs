@@ -12,6 +12,7 @@ namespace FSLib.Windows.Dialogs
         /// <summary>
         /// 这个结构用于描述一个外部程序（如查看文件属性、文件打开）。
         /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         public struct SHELLEXECUTEINFO
         {
             /// <summary>
