@@ -66,6 +66,7 @@ namespace FSLib.Windows.Dialogs
         internal System.Windows.Forms.Label ml;
         internal System.Windows.Forms.Label Label7;
         internal System.Windows.Forms.Label csrgb;
+        internal System.Windows.Forms.Button btnClose;
         /// <summary> 
         /// 必需的设计器变量。
         /// </summary>
@@ -90,6 +91,16 @@ namespace FSLib.Windows.Dialogs
         #region 事件
         private void tmr_Tick(object sender, EventArgs e)
         {
+            // 从屏幕原点截取整个主屏幕, SetData按屏幕坐标取点
+            Rectangle bounds = Screen.PrimaryScreen.Bounds;
+            using (Bitmap img = new Bitmap(bounds.Width, bounds.Height))
+            {
+                using (Graphics g = Graphics.FromImage(img))
+                {
+                    g.CopyFromScreen(0, 0, 0, 0, img.Size);
+                }
+                SetData(Control.MousePosition.X, Control.MousePosition.Y, img);
+            }
         }
         private void ScreenColorCap_Load(object sender, EventArgs e)
         {
@@ -356,6 +367,7 @@ namespace FSLib.Windows.Dialogs
             this.ml = new System.Windows.Forms.Label();
             this.Label7 = new System.Windows.Forms.Label();
             this.csrgb = new System.Windows.Forms.Label();
+            this.btnClose = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // Label2
@@ -410,11 +422,22 @@ namespace FSLib.Windows.Dialogs
             this.csrgb.Size = new System.Drawing.Size(0, 12);
             this.csrgb.TabIndex = 16;
             // 
+            // btnClose
+            // 
+            this.btnClose.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
+            this.btnClose.Location = new System.Drawing.Point(336, 7);
+            this.btnClose.Name = "btnClose";
+            this.btnClose.Size = new System.Drawing.Size(60, 23);
+            this.btnClose.TabIndex = 17;
+            this.btnClose.Text = "关闭";
+            this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
+            // 
             // ScreenColorCap
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(405, 191);
+            this.Controls.Add(this.btnClose);
             this.Controls.Add(this.csrgb);
             this.Controls.Add(this.Label7);
             this.Controls.Add(this.ml);
@@ -428,6 +451,9 @@ namespace FSLib.Windows.Dialogs
             this.Text = "屏幕颜色捕捉工具 by 示例作者";
             this.TopMost = true;
             this.Load += new System.EventHandler(this.ScreenColorCap_Load);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.ScreenColorCap_Paint);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.hok_KeyDown);
+            this.MouseEnter += new System.EventHandler(this.ScreenColorCap_MouseEnter);
             this.ResumeLayout(false);
             this.PerformLayout();
 
