@@ -37,9 +37,9 @@ namespace FSLib.Windows.Controls.Common
         /// </summary>
         protected override void OnMeasureItem(MeasureItemEventArgs e)
         {
-            if (this.ItemHeight > 0)
+            if (this.itemHeight > 0)
             {
-                e.ItemHeight = this.ItemHeight;
+                e.ItemHeight = this.itemHeight;
                 return;
             }
             base.OnMeasureItem(e);
@@ -47,10 +47,12 @@ namespace FSLib.Windows.Controls.Common
 
         /// <summary>
         /// The override keeps the value itself and never calls the base setter, so the height is
-        /// applied only through OnMeasureItem.
+        /// applied only through OnMeasureItem. While it is unset (0) the getter gives the base
+        /// height, which the base list box's own layout reads (and divides by, under Mono).
         /// </summary>
         [Description("手动指定每个项目的高度")]
-        public override int ItemHeight { get; set; }
+        public override int ItemHeight { get { return itemHeight > 0 ? itemHeight : base.ItemHeight; } set { itemHeight = value; } }
+        private int itemHeight;
 
         /// <summary>
         /// OrderMode的项目选择接口
@@ -189,9 +191,11 @@ namespace FSLib.Windows.Controls.Common
         /// </remarks>
         public void Refresh()
         {
-            // Writing an item back into its own slot makes the list box take it in again, which
-            // re-measures and redraws that entry. A selected item is required; with none, the
-            // indexer is given -1.
+            // RefreshItem drops the entry's measured height (Mono's list box keeps one per item
+            // object), and writing the item back into its own slot makes the list box take it in
+            // again, which re-measures and redraws that entry. A selected item is required; with
+            // none, the index given is -1.
+            this.RefreshItem(this.SelectedIndex);
             this.Items[this.SelectedIndex] = this.Items[this.SelectedIndex];
         }
 
