@@ -88,7 +88,7 @@ namespace FSLib.Value {
                 Tmpcontentlength = Tmpcontentlength - 3;
             SorceStr = SorceStr.Replace("\n", "");
             for(int i = 0; i <= SorceStr.Length - 1; i++) {
-                switch(SorceStr.Substring(i, 1)) {
+                switch(SorceStr.Substring(i, string.CompareOrdinal(SorceStr, i, "</", 0, 2) == 0 ? 2 : 1)) {
                     case @"\":
                         if(TempStr.Length + 2 <= Tmpcontentlength)
                             TempStr += @"\\";
@@ -98,6 +98,7 @@ namespace FSLib.Value {
                             TempStr += @"\'";
                         break;
                     case "</":
+                        i++;
                         if(TempStr.Length + 3 <= Tmpcontentlength)
                             TempStr += @"<\/";
                         break;

@@ -56,6 +56,7 @@ namespace FSLib.Tests
             Assert.Equal("abcdefg...", VString.Topic_Enc("abcdefghijk", 10));
             Assert.Equal("abcdefghij", VString.Topic_Enc("abcdefghij", 10));
             Assert.Equal("", VString.Topic_Enc(null));
+            Assert.Equal("a<b<\\/script><", VString.Topic_Enc("a<b</script><"));
         }
 
         [Fact]
