@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using FSLib.Windows.Dialogs;
@@ -7,27 +8,29 @@ namespace FSLib.Tests
 {
     public class ScreenColorCapTests
     {
-        /// <summary>Presses a key the way the form receives one: through OnKeyDown, which raises KeyDown.</summary>
-        class KeyedCap : ScreenColorCap
+        /// <summary>Once the form has sampled the screen, does what a user would: Use presses a key (through OnKeyDown, which raises KeyDown) or clicks.</summary>
+        class UsedCap : ScreenColorCap
         {
-            public Keys Key;
+            public Action<UsedCap> Use;
 
-            protected override void OnShown(System.EventArgs e)
+            public void Press(Keys key) => OnKeyDown(new KeyEventArgs(key));
+
+            protected override void OnShown(EventArgs e)
             {
                 base.OnShown(e);
                 var wait = new Timer { Interval = 50 };
                 int ticks = 0;
-                bool pressed = false;
+                bool used = false;
                 wait.Tick += (s, a) =>
                 {
-                    if (!pressed && Controls.Find("csrgb", false)[0].Text != "")
+                    if (!used && Controls.Find("csrgb", false)[0].Text != "")
                     {
-                        pressed = true;
-                        OnKeyDown(new KeyEventArgs(Key));
+                        used = true;
+                        Use(this);
                     }
                     else if (++ticks > 100)
                     {
-                        // Not sampled, or not closed by the key, within 5 s.
+                        // Not sampled, or not closed, within 5 s.
                         wait.Stop();
                         DialogResult = DialogResult.Abort;
                     }
@@ -37,23 +40,48 @@ namespace FSLib.Tests
         }
 
         [Fact]
-        public void Space_TakesTheColourUnderThePointer_EscapeCancels()
+        public void SpaceTakesTheColourAtTheScreensCorner_EscapeAndCloseCancel()
         {
             Color known = Color.FromArgb(200, 30, 60);
-            using (var under = new Form { FormBorderStyle = FormBorderStyle.None, BackColor = known, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(100, 100, 200, 200) })
+            using (var under = new Form { FormBorderStyle = FormBorderStyle.None, BackColor = known, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 200) })
             {
                 under.Show();
                 Application.DoEvents();
-                Cursor.Position = new Point(200, 200);
+                Cursor.Position = Point.Empty;
 
-                using (var cap = new KeyedCap { Key = Keys.Space })
+                using (var cap = new UsedCap { Use = c => c.Press(Keys.Space) })
                 {
                     Assert.Equal(DialogResult.OK, cap.ShowDialog());
+                    Assert.True(cap.Processed);
                     Assert.Equal(known.ToArgb(), cap.SelectedColor.ToArgb());
                     Assert.Equal("#C81E3C", cap.Controls.Find("csrgb", false)[0].Text);
                 }
-                using (var cap = new KeyedCap { Key = Keys.Escape })
-                    Assert.Equal(DialogResult.Cancel, cap.ShowDialog());
+                foreach (Action<UsedCap> cancel in new Action<UsedCap>[] { c => c.Press(Keys.Escape), c => ((Button)c.Controls.Find("btnClose", false)[0]).PerformClick() })
+                    using (var cap = new UsedCap { Use = cancel })
+                    {
+                        Assert.Equal(DialogResult.Cancel, cap.ShowDialog());
+                        Assert.False(cap.Processed);
+                    }
+            }
+        }
+
+        [Fact]
+        public void OpensAtTheBottomRight_MovesToTheBottomLeftWhenThePointerEnters()
+        {
+            Rectangle area = Screen.PrimaryScreen.WorkingArea;
+            Point opened = Point.Empty;
+            Cursor.Position = new Point(100, 100);
+            using (var cap = new UsedCap())
+            {
+                cap.Use = c =>
+                {
+                    opened = c.Location;
+                    c.LocationChanged += (s, e) => c.Press(Keys.Escape);
+                    Cursor.Position = c.PointToScreen(new Point(5, 60));
+                };
+                Assert.Equal(DialogResult.Cancel, cap.ShowDialog());
+                Assert.Equal(new Point(area.Right - cap.Width, area.Bottom - cap.Height), opened);
+                Assert.Equal(new Point(area.Left, area.Bottom - cap.Height), cap.Location);
             }
         }
     }

@@ -108,8 +108,7 @@ namespace FSLib.Windows.Dialogs
         }
         private void btnClose_Click(object sender, EventArgs e)
         {
-            // Processed is set true in BeginCap and never cleared, so after loading this closes
-            // with OK.
+            // Processed is true only once Space has taken a colour, so closing here cancels.
             if (this.Processed == true)
             {
                 this.DialogResult = DialogResult.OK;
@@ -167,7 +166,8 @@ namespace FSLib.Windows.Dialogs
             this.Focus();
             Activate();
             inCap = true;
-            _Processed = true;
+            _Processed = false;
+            _mlx = int.MinValue;    // no pointer stands there, so the first tick samples
            // Uses _PreviewBoxSize as it stands here. With 0, the form is 11*11+1+0+300 = 422 wide
            // and 11*11+100 = 221 high.
            this.Size = new Size(_totalWidth * (_boxSize + 1) + 1 + _PreviewBoxSize + 300, _totalWidth * (_boxSize + 1) + 100);
@@ -213,6 +213,7 @@ namespace FSLib.Windows.Dialogs
                     // Cancel for Escape. KeyPreview lets the form see these keys before its labels
                     // do.
                     this.DialogResult = DialogResult.OK;
+                    _Processed = true;
                     bNeedStopCap = true;
                 }
                 else if (e.KeyCode == Keys.Escape)
@@ -311,15 +312,16 @@ namespace FSLib.Windows.Dialogs
                 mGp.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;
                 // Top-left of an 11x11 sample centred on the cursor. A pointer at (200, 300)
                 // samples x 195–205 and y 295–305. img is indexed with screen coordinates, so it
-                // must be a capture starting at the screen origin and covering that whole square,
-                // since GetPixel throws for coordinates outside the bitmap.
+                // must be a capture starting at the screen origin; a cell whose pixel lies outside
+                // it, near the screen's edge, is painted in BackColor.
                 int screenX = this._mlx - (_totalWidth - 1) / 2;
                 int screenY = this._mly - (_totalHeight - 1) / 2;
                 for (int i = 0; i <= _totalWidth - 1; i++)
                 {
                     for (int v = 0; v <= _totalHeight - 1; v++)
                     {
-                        SolidBrush oBrush = new SolidBrush(img.GetPixel((screenX + i), (screenY + v)));
+                        Point p = new Point(screenX + i, screenY + v);
+                        SolidBrush oBrush = new SolidBrush(new Rectangle(Point.Empty, img.Size).Contains(p) ? img.GetPixel(p.X, p.Y) : this.BackColor);
                         // The +1 offset leaves the grid lines uncovered; each cell fills the 10 px
                         // between them.
                         mGp.FillRectangle(oBrush, new Rectangle(baseX + i * (_boxSize + 1) + 1, baseY + v * (_boxSize + 1) + 1, _boxSize, _boxSize));
@@ -447,7 +449,7 @@ namespace FSLib.Windows.Dialogs
             this.KeyPreview = true;
             this.Name = "ScreenColorCap";
             this.ShowInTaskbar = false;
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "屏幕颜色捕捉工具 by 示例作者";
             this.TopMost = true;
             this.Load += new System.EventHandler(this.ScreenColorCap_Load);
