@@ -88,8 +88,11 @@ namespace FSLib.Value {
         #endregion
 
         public static string IPMask(string IP, bool Encode) {
-            if(Encode)
-                return IP.Substring(0, IP.IndexOf(".", IP.IndexOf(".") + 1)) + ".*.*";
+            if(Encode) {
+                int end = IP.IndexOf(".", IP.IndexOf(".") + 1);
+                // 不足两个"."(如IPv6地址)时整体隐藏
+                return end == -1 ? "*" : IP.Substring(0, end) + ".*.*";
+            }
             return IP;
         }
 

@@ -144,6 +144,7 @@ namespace FSLib.Tests
         {
             Assert.Equal("202.96.*.*", Other.IPMask("202.96.128.86", true));
             Assert.Equal("202.96.128.86", Other.IPMask("202.96.128.86", false));
+            Assert.Equal("*", Other.IPMask("fe80::1", true));
         }
     }
 }
