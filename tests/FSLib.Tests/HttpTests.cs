@@ -22,6 +22,8 @@ namespace FSLib.Tests
             {
                 if (req.Path == "/header")
                     LocalServer.Send(res, Gb2312.GetBytes("中文页面"), "text/plain; charset=gb2312");
+                else if (req.Path == "/html5")
+                    LocalServer.Send(res, Gb2312.GetBytes("<meta charset=\"gb2312\">中文"), "text/html");
                 else
                     LocalServer.Send(res, Gb2312.GetBytes("<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=gb2312\"></head><body>中文</body></html>"), "text/html");
             }))
@@ -29,6 +31,7 @@ namespace FSLib.Tests
                 var client = new Client();
                 Assert.Equal("中文页面", client.GetString(server.Url + "header"));
                 Assert.EndsWith("<body>中文</body></html>", client.GetString(server.Url + "meta"));
+                Assert.EndsWith(">中文", client.GetString(server.Url + "html5"));
                 client.Url = server.Url + "meta";
                 Assert.Contains("中文", client.GetString(Gb2312));
                 Assert.Equal("GET", server.Requests[0].Method);
@@ -83,7 +86,8 @@ namespace FSLib.Tests
                     var client = new Client(server.Url);
                     client.PostingData["title"] = "two files";
                     client.AttachFile(Encoding.UTF8.GetBytes("from bytes"), "a.txt", "first");
-                    client.AttachFile(path, "second");
+                    using (File.Open(path, FileMode.Open, FileAccess.Write, FileShare.Read))
+                        client.AttachFile(path, "second");
                     client.GetString();
 
                     var req = server.Requests[0];
@@ -206,6 +210,7 @@ namespace FSLib.Tests
                 first.UseGlobalContextTransfer = true;
                 first.GetString();
                 var second = new Client(server.Url + "page");
+                first.Context.GlobalCookieCollection.Add(new Cookie("other", "x", "/", "27.0.0.1"));
                 second.EnableGlobalContextTransfer(first.Context.GlobalCookieCollection);
                 second.GetString();
                 first.ClearGlobalContextTransfer();
@@ -225,7 +230,7 @@ namespace FSLib.Tests
                 if (req.Path == "/a")
                 {
                     res.StatusCode = 302;
-                    res.RedirectLocation = "/b";
+                    res.RedirectLocation = "b";
                     LocalServer.Send(res, "moved");
                 }
                 else
@@ -242,6 +247,37 @@ namespace FSLib.Tests
                 Assert.Equal("moved", client.GetString(server.Url + "a"));
                 Assert.Equal(HttpStatusCode.Found, client.ResponseStatusCode);
                 Assert.Equal(3, server.Requests.Count);
+            }
+        }
+
+        [Fact]
+        public void OtherRedirects_AreFollowed_AsGetBut307_KeepingTheirCookies()
+        {
+            using (var server = new LocalServer((req, res) =>
+            {
+                if (req.Path.StartsWith("/to"))
+                {
+                    res.StatusCode = int.Parse(req.Path.Substring(3));
+                    res.RedirectLocation = "b";
+                    res.AppendHeader("Set-Cookie", "sid=" + res.StatusCode + "; Path=/");
+                }
+                LocalServer.Send(res, "ok");
+            }))
+            {
+                var client = new Client(null, null, true);
+                foreach (string code in new[] { "301", "303", "307" })
+                {
+                    client.PostingData["a"] = "1";
+                    Assert.Equal("ok", client.GetString(server.Url + "to" + code));
+                }
+                client.SetPostData("raw", Encoding.UTF8);
+                client.GetString(server.Url + "to307");
+                client.GetString(server.Url + "c");
+
+                Assert.Equal(new[] { "POST /to301 a=1", "GET /b ", "POST /to303 a=1", "GET /b ", "POST /to307 a=1", "POST /b a=1", "POST /to307 raw", "POST /b raw", "GET /c " },
+                    server.Requests.Select(r => r.Method + " " + r.Path + " " + r.Text));
+                Assert.Equal("sid=301", server.Requests[1].Headers["Cookie"]);
+                Assert.Equal("sid=307", server.Requests[8].Headers["Cookie"]);
             }
         }
 

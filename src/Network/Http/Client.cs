@@ -358,14 +358,14 @@ namespace FSLib.Network.Http {
                 for(int i = 0; i < Context.GlobalCookieCollection.Count; i++) {
                     if(req.RequestUri.Host.Equals(Context.GlobalCookieCollection[i].Domain))
                         req.CookieContainer.Add(Context.GlobalCookieCollection[i]);
-                    else if(req.RequestUri.Host.Contains(Context.GlobalCookieCollection[i].Domain))
+                    else if(MatchesDomain(req.RequestUri.Host, Context.GlobalCookieCollection[i].Domain))
                         req.CookieContainer.Add(new Cookie(Context.GlobalCookieCollection[i].Name,
                                                            Context.GlobalCookieCollection[i].Value, "/",
                                                            req.RequestUri.Host));
                 }
             } else if(Context.Cookies != null) {
                 for(int i = 0; i < Context.Cookies.Count; i++) {
-                    if(req.RequestUri.Host.Contains(Context.Cookies[i].Domain))
+                    if(MatchesDomain(req.RequestUri.Host, Context.Cookies[i].Domain))
                         req.CookieContainer.Add(Context.Cookies[i]);
                 }
             }
@@ -382,10 +382,11 @@ namespace FSLib.Network.Http {
                 verb = HttpVerb.POST;
             }
 
+            MemoryStream stream1 = null;
             if(verb == HttpVerb.POST) {
                 req.Method = "POST";
 
-                MemoryStream stream1 = new MemoryStream();
+                stream1 = new MemoryStream();
                 StreamWriter writer = new StreamWriter(stream1);
 
                 //文件上传
@@ -438,9 +439,6 @@ namespace FSLib.Network.Http {
                 }
 
                 writer.Flush();
-                using(Stream stream2 = req.GetRequestStream()) {
-                    stream1.WriteTo(stream2);
-                }
             }
 
             if(StartPoint != 0 && EndPoint != 0)
@@ -453,7 +451,23 @@ namespace FSLib.Network.Http {
                 ContentType = null;
             }
 
+            //标头设置完毕后再写入请求体
+            if(stream1 != null) {
+                using(Stream stream2 = req.GetRequestStream()) {
+                    stream1.WriteTo(stream2);
+                }
+            }
+
             return req;
+        }
+
+        /// <summary>
+        ///     主机名是否与Cookie的域相同或属于其子域.
+        /// </summary>
+        private static bool MatchesDomain(string host, string domain) {
+            domain = domain.TrimStart('.');
+            return host.Equals(domain, StringComparison.OrdinalIgnoreCase) ||
+                   host.EndsWith("." + domain, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -472,13 +486,23 @@ namespace FSLib.Network.Http {
         public HttpWebResponse GetResponse(string url) {
             if(!string.IsNullOrEmpty(url))
                 Url = url;
+            byte[] postData = PostData;
             _req = CreateRequest();
             _res = (HttpWebResponse)_req.GetResponse();
             ResponseStatusCode = _res.StatusCode;
-            if(_res.StatusCode == HttpStatusCode.Found && AutoRedirect) {
+            if(KeepContext) {
+                if(Context.Cookies == null)
+                    Context.Cookies = new CookieCollection();
+                Context.Cookies.Add(_res.Cookies);
+                if(Context.GlobalCookieCollection != null)
+                    Context.GlobalCookieCollection.Add(_res.Cookies);
+                Context.Referer = Url;
+            }
+            if((ResponseStatusCode == HttpStatusCode.Found || ResponseStatusCode == HttpStatusCode.MovedPermanently ||
+                ResponseStatusCode == HttpStatusCode.SeeOther || ResponseStatusCode == HttpStatusCode.TemporaryRedirect) && AutoRedirect) {
                 string location = _res.Headers[HttpResponseHeader.Location];
                 if(location.IndexOf("://") == -1)
-                    location = _req.RequestUri.Scheme + "://" + _req.RequestUri.Authority + location;
+                    location = new Uri(_req.RequestUri, location).AbsoluteUri;
                 LocationRedirectEventArgs lre = null;
                 if(LocationRedirect != null) {
                     lre = new LocationRedirectEventArgs {Location = location, Cancel = false, Request = _req, Response = _res};
@@ -488,16 +512,18 @@ namespace FSLib.Network.Http {
                     Url = location;
                     _res.Close();
                     _req.Abort();
+                    //307重发原请求, 其余重定向以GET访问新地址
+                    if(ResponseStatusCode == HttpStatusCode.TemporaryRedirect)
+                        PostData = postData;
+                    else if(verb == HttpVerb.POST) {
+                        verb = HttpVerb.GET;
+                        postingData.Clear();
+                        files.Clear();
+                    }
                     return GetResponse();
                 }
             }
             ResponseHeaders = _res.Headers;
-            if(KeepContext) {
-                Context.Cookies = _res.Cookies;
-                if(Context.GlobalCookieCollection != null)
-                    Context.GlobalCookieCollection.Add(_res.Cookies);
-                Context.Referer = Url;
-            }
             return _res;
         }
 
@@ -754,10 +780,13 @@ namespace FSLib.Network.Http {
                 int start = body.IndexOf("charset=");
                 if(start != -1) {
                     int end = body.IndexOf("\"", start);
+                    //charset="..." 时跳过等号后的引号
+                    if(end == start + 8)
+                        end = body.IndexOf("\"", end + 1);
                     if(end != -1) {
                         int start2 = start + 8;
                         result = body.Substring(start2, end - start2 + 1);
-                        result = result.TrimEnd('>', '"');
+                        result = result.Trim('>', '"');
                     }
                 }
             }

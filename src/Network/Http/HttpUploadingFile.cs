@@ -41,11 +41,13 @@ namespace FSLib.Network.Http {
         public HttpUploadingFile(string fileName, string fieldName) {
             this.fileName = fileName;
             this.fieldName = fieldName;
-            using(FileStream stream = new FileStream(fileName, FileMode.Open)) {
+            using(FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                 //获得文件长度
                 byte[] d = new byte[stream.Length];
                 //读取文件到缓冲区
-                stream.Read(d, 0, d.Length);
+                int read = 0, n;
+                while(read < d.Length && (n = stream.Read(d, read, d.Length - read)) > 0)
+                    read += n;
                 //赋值
                 this.data = d;
             }
