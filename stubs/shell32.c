@@ -1,9 +1,10 @@
 /*
  * Stand-in for the Windows shell (Shell32.dll), which this machine lacks. It holds only
  * ShellExecuteExW, the one member the library calls (SystemFun.ShowFilePropertys).
- * It reads the SHELLEXECUTEINFO as the C# struct marshals it and "shows" the request by
- * writing one line (verb, file, fMask, cbSize) to the file named by SHELL32_STUB_LOG,
- * else to standard output; it returns TRUE. No window is opened.
+ * It reads the SHELLEXECUTEINFOW in the shell's own layout and, as the shell does, refuses
+ * (returns FALSE) one whose cbSize is not that structure's size. Otherwise it "shows" the
+ * request by writing one line (verb, file, fMask, cbSize) to the file named by
+ * SHELL32_STUB_LOG, else to standard output; it returns TRUE. No window is opened.
  * Built as libShell32.so beside the assembly that runs it (stubs/shell32.targets).
  */
 #include <stdint.h>
@@ -12,23 +13,23 @@
 
 typedef uint16_t wchar16;
 
-/* Same field order and sizes as FSLib.Windows.Dialogs.SystemFun.SHELLEXECUTEINFO. */
+/* The shell's layout: handles are pointer-sized. */
 typedef struct {
     uint32_t cbSize;
     uint32_t fMask;
-    int32_t hwnd;
+    void *hwnd;
     const wchar16 *lpVerb;
     const wchar16 *lpFile;
     const wchar16 *lpParameters;
     const wchar16 *lpDirectory;
     int32_t nShow;
-    int32_t hInstApp;
-    int32_t lpIDList;
+    void *hInstApp;
+    void *lpIDList;
     const wchar16 *lpClass;
-    int32_t hekyClass;
-    uint32_t dwHostkey;
-    int32_t hIcon;
-    int32_t hProcess;
+    void *hkeyClass;
+    uint32_t dwHotKey;
+    void *hIcon;
+    void *hProcess;
 } SHELLEXECUTEINFOW;
 
 /* Writes a NUL-terminated UTF-16 string as UTF-8. */
@@ -64,6 +65,8 @@ static void put_utf16(FILE *out, const wchar16 *s)
 
 int ShellExecuteExW(SHELLEXECUTEINFOW *info)
 {
+    if (info->cbSize != sizeof(SHELLEXECUTEINFOW))
+        return 0;
     const char *path = getenv("SHELL32_STUB_LOG");
     FILE *out = path && *path ? fopen(path, "a") : stdout;
     if (out == NULL)

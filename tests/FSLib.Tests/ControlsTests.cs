@@ -84,6 +84,8 @@ namespace FSLib.Tests
                 box.ItemHeight = 40;
                 box.Refresh();
                 Assert.Equal(new[] { 30, 40, 30 }, Enumerable.Range(0, 3).Select(i => box.GetItemRectangle(i).Height));
+                box.SelectedIndex = -1;
+                box.Refresh();
             }
         }
 
@@ -143,26 +145,34 @@ namespace FSLib.Tests
             {
                 var icon = new PointedDockIcon { Location = new Point(20, 20) };
                 var still = new PointedDockIcon { Location = new Point(120, 20), HoverImageResize = 0 };
-                int clicks = 0, sizeAtClick = 0, stillClicks = 0;
+                var outward = new PointedDockIcon { Location = new Point(200, 20), HoverImageResize = 10 };
+                int clicks = 0, sizeAtClick = 0, stillClicks = 0, outwardAtClick = 0;
+                bool onUiThread = false;
                 var sizes = new List<int>();
-                icon.IconClick += (s, e) => { sizeAtClick = icon.Height; clicks++; };
+                icon.IconClick += (s, e) => { sizeAtClick = icon.Height; clicks++; onUiThread = !icon.InvokeRequired; };
+                outward.IconClick += (s, e) => outwardAtClick = outward.Height;
                 still.IconClick += (s, e) => stillClicks++;
                 icon.SizeChanged += (s, e) => sizes.Add(icon.Height);
                 form.Controls.Add(icon);
                 form.Controls.Add(still);
+                form.Controls.Add(outward);
                 form.Show();
                 icon.PointerIn();
-                PumpUntil(() => icon.Height == 64);
+                outward.PointerIn();
+                PumpUntil(() => icon.Height == 64 && outward.Height == 64);
                 sizes.Clear();
                 icon.ClickIt();
                 still.ClickIt();
-                PumpUntil(() => clicks > 0);
+                outward.ClickIt();
+                PumpUntil(() => clicks > 0 && outwardAtClick > 0);
                 DateTime after = DateTime.Now.AddMilliseconds(300);
                 PumpUntil(() => DateTime.Now > after);
 
                 Assert.Equal(new[] { 62, 60, 58, 56, 54, 56, 58, 60, 62, 64 }, sizes);
                 Assert.Equal(1, clicks);
                 Assert.Equal(64, sizeAtClick);
+                Assert.True(onUiThread);
+                Assert.Equal(64, outwardAtClick);
                 Assert.Equal(0, stillClicks);
                 Assert.Equal(48, still.Height);
             }

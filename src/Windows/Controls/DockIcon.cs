@@ -27,6 +27,7 @@ namespace FSLib.Windows.Controls
         private int _animationsize;
         private bool _animationed;
         private bool _isclick;
+        private bool _ishover;
         private delegate void _voiddelgate();
         #endregion
         #region 释放非托管资源
@@ -41,6 +42,7 @@ namespace FSLib.Windows.Controls
                 {
                     components.Dispose();
                 }
+                _timer.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -212,6 +214,9 @@ namespace FSLib.Windows.Controls
             // Default tick of 15 ms; with SizeStep 2, hover growth from 48 to 64 takes 8 ticks,
             // about 120 ms.
             _timer.Interval = 15;
+            // Raises Elapsed on the control's UI thread once it has a handle, so the animation
+            // state and IconClick's handlers run there.
+            _timer.SynchronizingObject = this;
             _timer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
 
             //动画的初始大小
@@ -279,6 +284,7 @@ namespace FSLib.Windows.Controls
         {
             // Leaving mid-bounce only flips direction; a nonzero _animationsize keeps the bounce
             // path active until it clears.
+            _ishover = false;
             _state = State.SizeMinus;
             _timer.Enabled = true;
         }
@@ -290,6 +296,7 @@ namespace FSLib.Windows.Controls
         /// <param name="e"></param>
         private void DockIcon_MouseEnter(object sender, EventArgs e)
         {
+            _ishover = true;
             _state = State.SizeAdd;
             _timer.Enabled = true;
         }
@@ -342,8 +349,8 @@ namespace FSLib.Windows.Controls
         /// </summary>
         private void MinusSize()
         {
-            // System.Timers.Timer fires on a thread-pool thread, so size and location changes are
-            // marshalled to the UI thread.
+            // Ticks reach the UI thread through the timer's SynchronizingObject; a call from any
+            // other thread is marshalled there too.
             if (InvokeRequired)
             {
                 Invoke(new _voiddelgate(MinusSize));
@@ -374,8 +381,10 @@ namespace FSLib.Windows.Controls
                         else
                         {
                             // Zero hands control to the hover branch on the next tick, which
-                            // shrinks further toward InitlizeSize if the pointer has left.
+                            // grows back to AlterSize while the pointer is over the icon and
+                            // shrinks toward InitlizeSize once it has left.
                             _animationsize = 0;
+                            _state = _ishover ? State.SizeAdd : State.SizeMinus;
                         }
                     }
                 }
@@ -431,6 +440,7 @@ namespace FSLib.Windows.Controls
                         else
                         {
                             _animationsize = 0;
+                            _state = _ishover ? State.SizeAdd : State.SizeMinus;
                         }
                     }
                 }

@@ -321,10 +321,12 @@ namespace FSLib.Windows.Dialogs
                     for (int v = 0; v <= _totalHeight - 1; v++)
                     {
                         Point p = new Point(screenX + i, screenY + v);
-                        SolidBrush oBrush = new SolidBrush(new Rectangle(Point.Empty, img.Size).Contains(p) ? img.GetPixel(p.X, p.Y) : this.BackColor);
-                        // The +1 offset leaves the grid lines uncovered; each cell fills the 10 px
-                        // between them.
-                        mGp.FillRectangle(oBrush, new Rectangle(baseX + i * (_boxSize + 1) + 1, baseY + v * (_boxSize + 1) + 1, _boxSize, _boxSize));
+                        using (SolidBrush oBrush = new SolidBrush(new Rectangle(Point.Empty, img.Size).Contains(p) ? img.GetPixel(p.X, p.Y) : this.BackColor))
+                        {
+                            // The +1 offset leaves the grid lines uncovered; each cell fills the 10 px
+                            // between them.
+                            mGp.FillRectangle(oBrush, new Rectangle(baseX + i * (_boxSize + 1) + 1, baseY + v * (_boxSize + 1) + 1, _boxSize, _boxSize));
+                        }
                     }
                 }
                 mGp.DrawLine(_bp, baseX - 5, yz, baseX + tx + 5, yz);                                 //横准线
@@ -332,7 +334,10 @@ namespace FSLib.Windows.Dialogs
                 // The reported colour is the pixel directly under the pointer, which is the centre
                 // cell of the grid.
                 _SelectColor=img.GetPixel(_mlx, _mly);
-                mGp.FillRectangle(new SolidBrush(_SelectColor), new Rectangle(baseX + tx + 11, baseY + 1, _PreviewBoxSize , _PreviewBoxSize));
+                using (SolidBrush oBrush = new SolidBrush(_SelectColor))
+                {
+                    mGp.FillRectangle(oBrush, new Rectangle(baseX + tx + 11, baseY + 1, _PreviewBoxSize , _PreviewBoxSize));
+                }
                 csrgb.Text = ColorHelper.TransFormColor2String(_SelectColor, true);        //显示右下角的颜色信息
                 mGp.Dispose();
             }

@@ -42,7 +42,7 @@ namespace FSLib.Windows.Dialogs
             /// <summary>
             /// 消息发送的源句柄
             /// </summary>
-            public int hwnd;
+            public IntPtr hwnd;
             /// <summary>
             /// 字符串，表示执行的方式，这些动作包括以下几种
             ///edit 用文本编辑器编辑文件
@@ -90,12 +90,12 @@ namespace FSLib.Windows.Dialogs
             /// <summary>
             /// 如果函数成功，将被设置为一个大于32的值。若果一个错误发生，该值被设置为一个小于32以下的说明错误的值。此成员由ShellEcecute (Ex) 和FindExecutable（）设置
             /// </summary>
-            public int hInstApp;
+            public IntPtr hInstApp;
 
             /// <summary>
             /// 指向一个item的标识页。该成员被忽略除非掩码，lpIDList标志被置位。
             /// </summary>
-            public int lpIDList;
+            public IntPtr lpIDList;
 
             /// <summary>
             /// 通过lpFile指定文件类型名失去了焦点
@@ -105,7 +105,7 @@ namespace FSLib.Windows.Dialogs
             /// <summary>
             /// 与文件类型相关联的注册机构关键点
             /// </summary>
-            public int hekyClass;
+            public IntPtr hekyClass;
 
             /// <summary>
             /// 指定一个快捷键传送到程序中 ，这个成员是按顺序的0-15：virtual-key code低位字节为8到15,状态标志包含如下:
@@ -121,12 +121,12 @@ namespace FSLib.Windows.Dialogs
             /// <summary>
             /// 启动程序时的图标
             /// </summary>
-            public int hIcon;
+            public IntPtr hIcon;
 
             /// <summary>
             /// 被创建的新进程的句柄
             /// </summary>
-            public int hProcess;
+            public IntPtr hProcess;
         }
 
         /// <summary>

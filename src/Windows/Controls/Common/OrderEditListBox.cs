@@ -193,8 +193,13 @@ namespace FSLib.Windows.Controls.Common
         {
             // RefreshItem drops the entry's measured height (Mono's list box keeps one per item
             // object), and writing the item back into its own slot makes the list box take it in
-            // again, which re-measures and redraws that entry. A selected item is required; with
-            // none, the index given is -1.
+            // again, which re-measures and redraws that entry. With nothing selected the whole
+            // control is repainted instead.
+            if (this.SelectedIndex == -1)
+            {
+                base.Refresh();
+                return;
+            }
             this.RefreshItem(this.SelectedIndex);
             this.Items[this.SelectedIndex] = this.Items[this.SelectedIndex];
         }
