@@ -382,45 +382,44 @@ namespace FSLib.Network.Http {
                 verb = HttpVerb.POST;
             }
 
-            MemoryStream stream1 = null;
+            MemoryStream body = null;
             if(verb == HttpVerb.POST) {
                 req.Method = "POST";
 
-                stream1 = new MemoryStream();
-                StreamWriter writer = new StreamWriter(stream1);
+                body = new MemoryStream();
+                StreamWriter writer = new StreamWriter(body);
 
                 //文件上传
                 if(files.Count > 0) {
                     //上传文件
                     string newLine = "\r\n";
-                    Guid g = Guid.NewGuid();
-                    string tbd = g.ToString().Replace("-", "");
-                    req.ContentType = "multipart/form-data; boundary=" + tbd;
+                    string boundary = Guid.NewGuid().ToString().Replace("-", "");
+                    req.ContentType = "multipart/form-data; boundary=" + boundary;
                     //发送表单数据部分
                     foreach(string key in postingData.Keys) {
-                        writer.Write("--" + tbd + newLine);
+                        writer.Write("--" + boundary + newLine);
                         writer.Write("Content-Disposition: form-data; name=\"{0}\"{1}{1}", key, newLine);
                         writer.Write(postingData[key] + newLine);
                     }
                     //发送文件数据
                     foreach(HttpUploadingFile file in files) {
-                        writer.Write("--" + tbd + newLine);
+                        writer.Write("--" + boundary + newLine);
                         writer.Write("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"{2}",
                                      file.FieldName,
                                      file.FileName, newLine);
                         writer.Write("Content-Type: " + "application/octet-stream" + newLine + newLine);
                         writer.Flush();
-                        stream1.Write(file.Data, 0, file.Data.Length);
+                        body.Write(file.Data, 0, file.Data.Length);
                         writer.Write(newLine);
                     }
-                    writer.Write("--" + tbd + "--" + newLine);
+                    writer.Write("--" + boundary + "--" + newLine);
                 } else {
                     req.ContentType = string.IsNullOrEmpty(RequestContentType) ? "application/x-www-form-urlencoded" : RequestContentType;
                     StringBuilder post = new StringBuilder();
 
                     //自定义数据
                     if(PostData != null && PostData.Length > 0) {
-                        stream1.Write(PostData, 0, PostData.Length);
+                        body.Write(PostData, 0, PostData.Length);
                         PostData = null;
                     } else {
                         //表单数据
@@ -452,9 +451,9 @@ namespace FSLib.Network.Http {
             }
 
             //标头设置完毕后再写入请求体
-            if(stream1 != null) {
-                using(Stream stream2 = req.GetRequestStream()) {
-                    stream1.WriteTo(stream2);
+            if(body != null) {
+                using(Stream requestStream = req.GetRequestStream()) {
+                    body.WriteTo(requestStream);
                 }
             }
 
@@ -547,7 +546,7 @@ namespace FSLib.Network.Http {
             //流的总长度
             int total = (int)(res.ContentLength);
 
-            MemoryStream stream1 = new MemoryStream();
+            MemoryStream content = new MemoryStream();
             //用来存储流的缓存
             byte[] buffer = new byte[256];
 
@@ -555,9 +554,9 @@ namespace FSLib.Network.Http {
             int i = resStream.Read(buffer, 0, buffer.Length);
             while(i > 0) {
                 //写入缓存中
-                stream1.Write(buffer, 0, i);
+                content.Write(buffer, 0, i);
 
-                OnStatusUpdate(new StatusUpdateEventArgs((int)stream1.Length, total));
+                OnStatusUpdate(new StatusUpdateEventArgs((int)content.Length, total));
 
                 //继续读取
                 i = resStream.Read(buffer, 0, buffer.Length);
@@ -565,19 +564,19 @@ namespace FSLib.Network.Http {
             resStream.Close();
 
             //回到流的开始位置
-            stream1.Seek(0, SeekOrigin.Begin);
+            content.Seek(0, SeekOrigin.Begin);
             //是否进行GZip解压
             if(res.ContentEncoding.Contains("gzip") && AutoDecodingGzip) {
                 DecompressingEventArgs dea = null;
                 if(DataDecompressing != null) {
-                    dea = new DecompressingEventArgs {Cancel = false, ContentEncoding = res.ContentEncoding, Stream = stream1};
+                    dea = new DecompressingEventArgs {Cancel = false, ContentEncoding = res.ContentEncoding, Stream = content};
                     OnDataCompressing(dea);
                 }
                 if(dea == null || dea.Cancel == false) {
                     //GZip解压
-                    stream1.Seek(0, SeekOrigin.Begin);
+                    content.Seek(0, SeekOrigin.Begin);
                     MemoryStream outStream = new MemoryStream();
-                    GZipStream gZipStream = new GZipStream(stream1, CompressionMode.Decompress);
+                    GZipStream gZipStream = new GZipStream(content, CompressionMode.Decompress);
                     buffer = new byte[2048];
 
                     int readedFlag;
@@ -585,34 +584,34 @@ namespace FSLib.Network.Http {
                         outStream.Write(buffer, 0, readedFlag);
                     }
 
-                    stream1.Close();
-                    stream1.Dispose();
+                    content.Close();
+                    content.Dispose();
                     //再把outStream的值传给原有的变量
-                    stream1 = outStream;
+                    content = outStream;
                 }
             }
             //进行Deflate解压缩
             else if(res.ContentEncoding.Contains("deflate") && AutoDecodingGzip) {
                 DecompressingEventArgs dea = null;
                 if(DataDecompressing != null) {
-                    dea = new DecompressingEventArgs {Cancel = false, ContentEncoding = res.ContentEncoding, Stream = stream1};
+                    dea = new DecompressingEventArgs {Cancel = false, ContentEncoding = res.ContentEncoding, Stream = content};
                     OnDataCompressing(dea);
                 }
                 if(dea == null || dea.Cancel == false) {
                     MemoryStream outStream = new MemoryStream();
-                    DeflateStream deflateStream = new DeflateStream(stream1, CompressionMode.Decompress);
+                    DeflateStream deflateStream = new DeflateStream(content, CompressionMode.Decompress);
                     buffer = new byte[2048];
                     int readedFlag;
                     while((readedFlag = deflateStream.Read(buffer, 0, buffer.Length)) > 0) {
                         outStream.Write(buffer, 0, readedFlag);
                     }
-                    stream1.Close();
-                    stream1.Dispose();
+                    content.Close();
+                    content.Dispose();
 
-                    stream1 = outStream;
+                    content = outStream;
                 }
             }
-            return stream1.ToArray();
+            return content.ToArray();
         }
 
         #region 事件
@@ -784,8 +783,8 @@ namespace FSLib.Network.Http {
                     if(end == start + 8)
                         end = body.IndexOf("\"", end + 1);
                     if(end != -1) {
-                        int start2 = start + 8;
-                        result = body.Substring(start2, end - start2 + 1);
+                        int valueStart = start + 8;
+                        result = body.Substring(valueStart, end - valueStart + 1);
                         result = result.Trim('>', '"');
                     }
                 }
