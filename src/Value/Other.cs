@@ -1,9 +1,4 @@
 using System;
-using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
-using System.Web;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 
 namespace FSLib.Value {

@@ -51,14 +51,14 @@ namespace FSLib.Value {
         }
 
         public static string RemoveLimitHTMLTags(string org) {
-            return _htmlreg2.Replace(_htmlreg1.Replace(org, "&lt;${verb}"), "&#111;n${verb}");
+            return _eventRegex.Replace(_tagRegex.Replace(org, "&lt;${verb}"), "&#111;n${verb}");
         }
 
-        private static Regex _htmlreg1 = new Regex(@"\<(?<verb>object|embed|iframe|script|frameset|applet)",
+        private static Regex _tagRegex = new Regex(@"\<(?<verb>object|embed|iframe|script|frameset|applet)",
                                                    RegexOptions.IgnoreCase);
 
-        private static Regex _htmlreg2 = new Regex(@"on(?<verb>load|click|dblclick|mouse|key|unload|error)",
-                                                   RegexOptions.IgnoreCase);
+        private static Regex _eventRegex = new Regex(@"on(?<verb>load|click|dblclick|mouse|key|unload|error)",
+                                                     RegexOptions.IgnoreCase);
 
         public static string UrlEncode(string OrgString) {
             if(string.IsNullOrEmpty(OrgString))
@@ -205,7 +205,7 @@ namespace FSLib.Value {
         public static string SqlFilter(string sql) {
             string[] sqlStr = new string[] {",", "--", "&", "<>", ";", "+", "=", "'"};
             foreach(var str in sqlStr) {
-                sql = sql.Replace(str.ToString(), "");
+                sql = sql.Replace(str, "");
             }
             return sql;
         }
