@@ -18,7 +18,7 @@ namespace FSLib.Windows.Controls
         #region 用到的全部变量
 
         private System.ComponentModel.IContainer components;
-        private IconClickEventHandler bm;
+        private IconClickEventHandler _iconClick;
         private int _initlizesize;
         private System.Timers.Timer _timer;
         private State _state;
@@ -78,12 +78,12 @@ namespace FSLib.Windows.Controls
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add
             {
-                bm += value;
+                _iconClick += value;
             }//add
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove
             {
-                bm -= value;
+                _iconClick -= value;
             }//remove
         }
         #endregion
@@ -328,9 +328,9 @@ namespace FSLib.Windows.Controls
                     {
                         _isclick = false; 
                         // Reads the handler field without the lock used by add and remove.
-                        if (bm != null)
+                        if (_iconClick != null)
                         {
-                            bm(this, new EventArgs());
+                            _iconClick(this, new EventArgs());
                         }
                     }
                     _timer.Enabled = false;
