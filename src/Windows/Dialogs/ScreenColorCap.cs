@@ -191,8 +191,8 @@ namespace FSLib.Windows.Dialogs
             ty = _totalWidth * (_boxSize + 1) + 1;
             // Crosshair through the middle of the centre cell: 46 + 122/2 = 107 for Y, and 12 + 61
             // = 73 for X. The centre cell (index 5) spans y 102–111 and x 68–77.
-            yz =Convert.ToInt32(baseY+ tx / 2); //准线Y坐标
-            xz =Convert.ToInt32(baseX+ ty / 2); //准线X坐标
+            yz = baseY + tx / 2; //准线Y坐标
+            xz = baseX + ty / 2; //准线X坐标
             // Zero means unset and is replaced by 100.
             if (_PreviewBoxSize == 0)
             {
@@ -330,7 +330,7 @@ namespace FSLib.Windows.Dialogs
                     }
                 }
                 mGp.DrawLine(_bp, baseX - 5, yz, baseX + tx + 5, yz);                                 //横准线
-                mGp.DrawLine(_bp, xz, baseY - 5, (xz), baseY + ty + 5);                               //纵准线
+                mGp.DrawLine(_bp, xz, baseY - 5, xz, baseY + ty + 5);                                 //纵准线
                 // The reported colour is the pixel directly under the pointer, which is the centre
                 // cell of the grid.
                 _SelectColor=img.GetPixel(_mlx, _mly);

@@ -157,7 +157,7 @@ namespace FSLib.Windows.Dialogs
             // The shell reads cbSize to know which structure layout it was given, so it must hold
             // the marshalled size before the call. Marshal.SizeOf measures the layout, not the
             // field contents, so it can be set after the other fields.
-            info.cbSize = System.Convert.ToUInt32(System.Runtime.InteropServices.Marshal.SizeOf(info));
+            info.cbSize = Convert.ToUInt32(Marshal.SizeOf(info));
             // The return value and hInstApp are not read, so a missing file or a refused verb
             // produces no exception or result here.
             ShellExecuteEx(ref info);
