@@ -91,6 +91,11 @@ namespace FSLib.Windows.Dialogs
         #region 事件
         private void tmr_Tick(object sender, EventArgs e)
         {
+            // SetData would draw nothing, so the screen is captured only after the pointer has moved
+            if (!PointerMoved())
+            {
+                return;
+            }
             // 从屏幕原点截取整个主屏幕, SetData按屏幕坐标取点
             Rectangle bounds = Screen.PrimaryScreen.Bounds;
             using (Bitmap img = new Bitmap(bounds.Width, bounds.Height))
@@ -295,6 +300,13 @@ namespace FSLib.Windows.Dialogs
             mGp.Dispose();
         }
         /// <summary>
+        /// 鼠标是否已离开上次取色的位置
+        /// </summary>
+        bool PointerMoved()
+        {
+            return !(_mlx == Control.MousePosition.X&&_mly==Control.MousePosition.Y);
+        }
+        /// <summary>
         /// 主工作函数,获取鼠标位置与颜色
         /// </summary>
         /// <param name="x">坐标x</param>
@@ -303,7 +315,7 @@ namespace FSLib.Windows.Dialogs
         public void SetData(int x,int y,Bitmap img)
         {
             // Redraws only when the pointer has moved since the previous call.
-            if(!(_mlx == Control.MousePosition.X&&_mly==Control.MousePosition.Y))
+            if(PointerMoved())
             {
                 this._mlx = Control.MousePosition.X;
                 this._mly = Control.MousePosition.Y;
